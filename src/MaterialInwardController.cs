@@ -106,6 +106,11 @@ namespace AppOne.Controllers
                 return NotFound();
             }
 
+            var oldOperator = await _context.MaterialInwardMasters
+                .Where(m => m.MaterialInwardMasterId == id)
+                .Select(m => m.TransactionType.Operator)
+                .FirstOrDefaultAsync();
+
             try
             {
                 _context.Update(materialInwardMaster);
@@ -120,6 +125,17 @@ namespace AppOne.Controllers
                 else
                 {
                     throw;
+                }
+            }
+
+            // Re-post the lines when the operator changes
+            var newOperator = (await _context.TransactionTypes.FindAsync(materialInwardMaster.TransactionTypeId))?.Operator;
+            if ((oldOperator == "+") != (newOperator == "+"))
+            {
+                foreach (var detail in await _context.MaterialInwardDetails.Where(d => d.MaterialInwardMasterId == id).ToListAsync())
+                {
+                    await MoveStockAsync(detail, oldOperator != "+");
+                    await MoveStockAsync(detail, newOperator == "+");
                 }
             }
             return RedirectToAction(nameof(Index));
@@ -152,6 +168,7 @@ namespace AppOne.Controllers
         public async Task<IActionResult> DeleteConfirmed(int id)
         {
             var materialInwardMaster = await _context.MaterialInwardMasters
+                .Include(m => m.TransactionType)
                 .Include(m => m.MaterialInwardDetails)
                 .FirstOrDefaultAsync(m => m.MaterialInwardMasterId == id);
 
@@ -162,12 +179,30 @@ namespace AppOne.Controllers
 
             _context.MaterialInwardMasters.Remove(materialInwardMaster);
             await _context.SaveChangesAsync();
+
+            // Undo the lines' stock movements
+            if (materialInwardMaster.TransactionType != null)
+            {
+                foreach (var detail in materialInwardMaster.MaterialInwardDetails)
+                {
+                    await MoveStockAsync(detail, materialInwardMaster.TransactionType.Operator != "+");
+                }
+            }
             return RedirectToAction(nameof(Index));
         }
 
         private bool MaterialInwardMasterExists(int id)
         {
             return _context.MaterialInwardMasters.Any(e => e.MaterialInwardMasterId == id);
+        }
+
+        // Moves a line's quantity into (add) or out of the item's stock, as AddDetail does
+        private Task<int> MoveStockAsync(MaterialInwardDetail detail, bool add)
+        {
+            string updateSql = add
+                ? "UPDATE ItemMasters SET Quantity = Quantity + {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}"
+                : "UPDATE ItemMasters SET Quantity = Quantity - {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}";
+            return _context.Database.ExecuteSqlRawAsync(updateSql, detail.Quantity, detail.ItemMasterId, detail.DepartmentCode);
         }
 
         [HttpPost]
@@ -239,6 +274,16 @@ namespace AppOne.Controllers
             {
                 _context.MaterialInwardDetails.Remove(detail);
                 await _context.SaveChangesAsync();
+
+                // Undo the line's stock movement
+                var transactionType = await _context.MaterialInwardMasters
+                    .Where(m => m.MaterialInwardMasterId == detail.MaterialInwardMasterId)
+                    .Select(m => m.TransactionType)
+                    .FirstOrDefaultAsync();
+                if (transactionType != null)
+                {
+                    await MoveStockAsync(detail, transactionType.Operator != "+");
+                }
             }
             return RedirectToAction("Index");
         }

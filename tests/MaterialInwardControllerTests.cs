@@ -62,21 +62,23 @@ namespace AppOne.Tests
         }
 
         [Fact]
-        public async Task Edit_SavesBoundFields_AndAnswersNotFound()
+        public async Task Edit_SavesBoundFields_RepostsStock_AndAnswersNotFound()
         {
             var id = await CreateVoucher(1);
+            await Controller().AddDetail(Line(id, 0));
             var edited = new MaterialInwardMaster { MaterialInwardMasterId = id, TransactionTypeId = 2, DepartmentCode = 2, Prefix = "MI", VoucherNumber = "9", Party = "Beta" };
 
             Assert.IsType<NotFoundResult>(await Controller().Edit(id + 1, edited));
             Assert.IsType<RedirectToActionResult>(await Controller().Edit(id, edited));
             var saved = Assert.Single(NewContext().MaterialInwardMasters);
             Assert.Equal((2, 2, "9", "Beta"), (saved.TransactionTypeId, saved.DepartmentCode, saved.VoucherNumber, saved.Party));
+            Assert.Equal(98, NewContext().ItemMasters.Find(1).Quantity);
             Assert.IsType<NotFoundResult>(await Controller().Edit(null));
             Assert.IsType<NotFoundResult>(await Controller().Edit(99, new MaterialInwardMaster { MaterialInwardMasterId = 99, TransactionTypeId = 1, DepartmentCode = 1 }));
         }
 
         [Fact]
-        public async Task Delete_RemovesVoucherWithItsLines()
+        public async Task Delete_RemovesVoucherWithItsLines_AndUndoesTheirStock()
         {
             var id = await CreateVoucher(1);
             await Controller().AddDetail(Line(id, 0));
@@ -84,6 +86,7 @@ namespace AppOne.Tests
             Assert.IsType<RedirectToActionResult>(await Controller().DeleteConfirmed(id));
             Assert.Empty(NewContext().MaterialInwardDetails);
             Assert.Empty(NewContext().MaterialInwardMasters);
+            Assert.Equal(100, NewContext().ItemMasters.Find(1).Quantity);
             Assert.IsType<NotFoundResult>(await Controller().Delete(id));
         }
 
@@ -113,12 +116,13 @@ namespace AppOne.Tests
         }
 
         [Fact]
-        public async Task DeleteDetail_RemovesTheLine()
+        public async Task DeleteDetail_RemovesTheLine_AndUndoesItsStock()
         {
             await Controller().AddDetail(Line(await CreateVoucher(1), 0));
 
             await Controller().DeleteDetail(NewContext().MaterialInwardDetails.Single().MaterialInwardDetailId);
             Assert.Empty(NewContext().MaterialInwardDetails);
+            Assert.Equal(100, NewContext().ItemMasters.Find(1).Quantity);
         }
     }
 }
