@@ -196,13 +196,14 @@ namespace AppOne.Controllers
             return _context.MaterialInwardMasters.Any(e => e.MaterialInwardMasterId == id);
         }
 
-        // Moves a line's quantity into (add) or out of the item's stock, as AddDetail does
+        // The stock update that AddDetail runs, and that MoveStockAsync runs to undo or re-post it
+        private const string AddStockSql = "UPDATE ItemMasters SET Quantity = Quantity + {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}";
+        private const string RemoveStockSql = "UPDATE ItemMasters SET Quantity = Quantity - {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}";
+
+        // Moves a line's quantity into (add) or out of the item's stock
         private Task<int> MoveStockAsync(MaterialInwardDetail detail, bool add)
         {
-            string updateSql = add
-                ? "UPDATE ItemMasters SET Quantity = Quantity + {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}"
-                : "UPDATE ItemMasters SET Quantity = Quantity - {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}";
-            return _context.Database.ExecuteSqlRawAsync(updateSql, detail.Quantity, detail.ItemMasterId, detail.DepartmentCode);
+            return _context.Database.ExecuteSqlRawAsync(add ? AddStockSql : RemoveStockSql, detail.Quantity, detail.ItemMasterId, detail.DepartmentCode);
         }
 
         [HttpPost]
@@ -240,9 +241,7 @@ namespace AppOne.Controllers
                 var transactionType = materialInwardMaster.TransactionType;
                 if (transactionType != null)
                 {
-                    string updateSql = transactionType.Operator == "+"
-                        ? "UPDATE ItemMasters SET Quantity = Quantity + {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}"
-                        : "UPDATE ItemMasters SET Quantity = Quantity - {0} WHERE ItemMasterId = {1} AND DepartmentCode = {2}";
+                    string updateSql = transactionType.Operator == "+" ? AddStockSql : RemoveStockSql;
 
                     _logger.LogInformation($"Executing SQL: {updateSql} with parameters Quantity={detail.Quantity}, ItemMasterId={detail.ItemMasterId}, DepartmentCode={detail.DepartmentCode}");
                     var rowsAffected = await _context.Database.ExecuteSqlRawAsync(updateSql, detail.Quantity, detail.ItemMasterId, detail.DepartmentCode);
